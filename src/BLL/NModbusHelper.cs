@@ -135,7 +135,7 @@ namespace UpperComputer.BLL
 
             try
             {
-                var crcStandart = CrcStdParams.StandartParameters[CrcAlgorithms.Crc16Arc];
+                var crcStandart = CrcStdParams.StandartParameters[CrcAlgorithms.Crc16Modbus];
                 CRC.Crc result = new CRC.Crc(crcStandart);
 
                 //第一次获取16位crc值
