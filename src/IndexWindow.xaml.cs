@@ -311,8 +311,8 @@ namespace UpperComputer {
                 MessageBox.Show(msg, "错误提示", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            // The Tag is a code from 1 to 8, not the baud rate. For example, selecting 9600 sends
-            // code 4.
+            // The Tag is the baud code of ProtocolHelper.DictionaryBaudRate, not the baud rate. For
+            // example, selecting 9600 sends code 4.
             byte newBaudRate = Convert.ToByte(((ComboBoxItem)this.cmbSetBaudRateList.SelectedItem).Tag);
             NModbusHelper nmhelper = new NModbusHelper();
             IList<byte> sendData = nmhelper.GetSetBaudRateSendData(byte.Parse(this.txtAddress.Text), newBaudRate);
@@ -363,18 +363,19 @@ namespace UpperComputer {
                 //检查串口是否打开
                 if(!SerialPortHelper.Instance.IsOpen) {
                     MessageBox.Show("请先打开串口", "错误提示", MessageBoxButton.OK, MessageBoxImage.Error);
+                    this.chkTimingRead.IsChecked = false;
                     return;
                 }
                 //校验设备地址
                 string msg = "";
                 if(!Util.CheckSlaveId(this.txtAddress.Text, ref msg)) {
                     MessageBox.Show(msg, "错误提示", MessageBoxButton.OK, MessageBoxImage.Error);
+                    this.chkTimingRead.IsChecked = false;
                     return;
                 }
                 if(!Util.CheckTimingRate(this.txtReadDataRate.Text, ref msg)) {
                     MessageBox.Show(msg, "错误提示", MessageBoxButton.OK, MessageBoxImage.Error);
-                    // Only an invalid rate unticks the box here. The two earlier returns leave it
-                    // ticked with no timer running.
+                    // Every refusal unticks the box, so it never stays ticked with no timer running.
                     this.chkTimingRead.IsChecked = false;
                     return;
                 }
