@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using ModbusDevice;
 using UpperComputer.BLL;
@@ -131,6 +132,31 @@ namespace UpperComputer.Tests
 
             Assert.Equal(0, this.helper.ParseData(reply, ModbusOperateType.SetBaudRate).Code);
             Assert.Equal(6, this.QueryDeviceInfo().BaudRate);
+        }
+
+        [Fact]
+        public void FramedProtocolQueriesSetsTheAddressAndUploadsOnATimer()
+        {
+            ProtocolHelper protocol = new ProtocolHelper();
+            short[] channels = { 9, -120, 0, 300, 4, 5, 6, 7 };
+            for (int i = 0; i < channels.Length; i++)
+            {
+                this.cable.Module.Registers[i] = (ushort)channels[i];
+            }
+            this.cable.Module.Registers[Module.AddressRegister] = 1;
+
+            ReceiveDataEntity data = protocol.ParseData(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 1)).ToList(), OperateType.Receive);
+            Assert.Equal((100, "接收采集数据", 1u, 15u), (data.Code, data.State, data.SourceAddress, data.DestinationAddress));
+            Assert.Equal(Array.ConvertAll(channels, c => c.ToString()), new[] { data.CH0, data.CH1, data.CH2, data.CH3, data.CH4, data.CH5, data.CH6, data.CH7 });
+
+            Assert.Equal("新地址设置成功", protocol.ParseData(protocol.SetIDReceiveFrame(protocol.SetIDSendFrame(15, 1, 9)).ToList(), OperateType.Receive).State);
+            Assert.Equal(100, protocol.ParseData(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 9)).ToList(), OperateType.Receive).Code);
+
+            Assert.Equal("定时上传开启或关闭设置成功", protocol.ParseData(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 1)).ToList(), OperateType.Receive).State);
+            ReceiveDataEntity pushed = protocol.ParseData(protocol.TimeReceiveFrame(), OperateType.Receive);
+            Assert.Equal(100, protocol.ParseData(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 0)).ToList(), OperateType.Receive).Code);
+            this.cable.Module.Registers[Module.AddressRegister] = 1;
+            Assert.Equal(("无响应帧", "接收采集数据", channels[1].ToString()), (pushed.FrameType, pushed.State, pushed.CH1));
         }
 
         private ModbusReceiveDataEntity QueryDeviceInfo()
