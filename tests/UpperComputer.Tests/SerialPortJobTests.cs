@@ -87,10 +87,7 @@ namespace UpperComputer.Tests
         public void ReadDataGivesTheChannelsInOrder()
         {
             short[] channels = { 120, -35, 0, 4000, 5, 6, 7, 32767 };
-            for (int i = 0; i < channels.Length; i++)
-            {
-                this.cable.Module.Registers[i] = (ushort)channels[i];
-            }
+            this.SetChannels(channels);
 
             IList<byte> reply = SerialPortHelper.Instance.SendAndReceiveData(this.helper.GetQueryDataSendData(this.cable.Module.Address));
 
@@ -138,25 +135,31 @@ namespace UpperComputer.Tests
         public void FramedProtocolQueriesSetsTheAddressAndUploadsOnATimer()
         {
             ProtocolHelper protocol = new ProtocolHelper();
+            ReceiveDataEntity Parse(IList<byte> reply) => protocol.ParseData(reply.ToList(), OperateType.Receive);
             short[] channels = { 9, -120, 0, 300, 4, 5, 6, 7 };
+            this.SetChannels(channels);
+            this.cable.Module.Registers[Module.AddressRegister] = 1;
+
+            ReceiveDataEntity data = Parse(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 1)));
+            Assert.Equal((100, "接收采集数据", 1u, 15u), (data.Code, data.State, data.SourceAddress, data.DestinationAddress));
+            Assert.Equal(Array.ConvertAll(channels, c => c.ToString()), new[] { data.CH0, data.CH1, data.CH2, data.CH3, data.CH4, data.CH5, data.CH6, data.CH7 });
+
+            Assert.Equal("新地址设置成功", Parse(protocol.SetIDReceiveFrame(protocol.SetIDSendFrame(15, 1, 9))).State);
+            Assert.Equal(100, Parse(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 9))).Code);
+
+            Assert.Equal("定时上传开启或关闭设置成功", Parse(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 1))).State);
+            ReceiveDataEntity pushed = Parse(protocol.TimeReceiveFrame());
+            Assert.Equal(100, Parse(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 0))).Code);
+            this.cable.Module.Registers[Module.AddressRegister] = 1;
+            Assert.Equal(("无响应帧", "接收采集数据", channels[1].ToString()), (pushed.FrameType, pushed.State, pushed.CH1));
+        }
+
+        private void SetChannels(short[] channels)
+        {
             for (int i = 0; i < channels.Length; i++)
             {
                 this.cable.Module.Registers[i] = (ushort)channels[i];
             }
-            this.cable.Module.Registers[Module.AddressRegister] = 1;
-
-            ReceiveDataEntity data = protocol.ParseData(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 1)).ToList(), OperateType.Receive);
-            Assert.Equal((100, "接收采集数据", 1u, 15u), (data.Code, data.State, data.SourceAddress, data.DestinationAddress));
-            Assert.Equal(Array.ConvertAll(channels, c => c.ToString()), new[] { data.CH0, data.CH1, data.CH2, data.CH3, data.CH4, data.CH5, data.CH6, data.CH7 });
-
-            Assert.Equal("新地址设置成功", protocol.ParseData(protocol.SetIDReceiveFrame(protocol.SetIDSendFrame(15, 1, 9)).ToList(), OperateType.Receive).State);
-            Assert.Equal(100, protocol.ParseData(protocol.QueryDataReceiveFrame(protocol.QueryDataSendFrame(15, 9)).ToList(), OperateType.Receive).Code);
-
-            Assert.Equal("定时上传开启或关闭设置成功", protocol.ParseData(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 1)).ToList(), OperateType.Receive).State);
-            ReceiveDataEntity pushed = protocol.ParseData(protocol.TimeReceiveFrame(), OperateType.Receive);
-            Assert.Equal(100, protocol.ParseData(protocol.SetTimeReceiveFrame(protocol.SetTimeSendFrame(15, 9, 0)).ToList(), OperateType.Receive).Code);
-            this.cable.Module.Registers[Module.AddressRegister] = 1;
-            Assert.Equal(("无响应帧", "接收采集数据", channels[1].ToString()), (pushed.FrameType, pushed.State, pushed.CH1));
         }
 
         private ModbusReceiveDataEntity QueryDeviceInfo()
