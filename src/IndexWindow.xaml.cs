@@ -163,7 +163,7 @@ namespace UpperComputer {
                     }
                 }
 
-                finishValue++;
+                Interlocked.Increment(ref finishValue);
             });
 
             ThreadPool.QueueUserWorkItem((p2) => {
@@ -182,7 +182,7 @@ namespace UpperComputer {
                     }
                 }
 
-                finishValue++;
+                Interlocked.Increment(ref finishValue);
             });
 
             ThreadPool.QueueUserWorkItem((p3) => {
@@ -201,7 +201,7 @@ namespace UpperComputer {
                     }
                 }
 
-                finishValue++;
+                Interlocked.Increment(ref finishValue);
             });
 
             ThreadPool.QueueUserWorkItem((p4) => {
@@ -220,7 +220,7 @@ namespace UpperComputer {
                     }
                 }
 
-                finishValue++;
+                Interlocked.Increment(ref finishValue);
             });
 
             ThreadPool.QueueUserWorkItem((p5) => {
@@ -239,7 +239,7 @@ namespace UpperComputer {
                     }
                 }
 
-                finishValue++;
+                Interlocked.Increment(ref finishValue);
             });
 
             // The watcher hides the progress bar once all five workers have bumped finishValue to
@@ -286,9 +286,12 @@ namespace UpperComputer {
             ShowContent(receiveData, OperateType.Receive);
             //解析数据
             this.ParseData(receiveData, ModbusOperateType.SetID);
-            // The address box is switched to the new address right away, so later reads go to it.
-            // This change also fires Address_Changed, which stops timed reading.
-            this.txtAddress.Text = this.txtNewAddress.Text;
+            // The address box is switched to the new address only on a clean reply, so later reads
+            // go to it. This change also fires Address_Changed, which stops timed reading.
+            ModbusReceiveDataEntity setIdResult = nmhelper.ParseData(receiveData, ModbusOperateType.SetID);
+            if(setIdResult != null && string.IsNullOrWhiteSpace(setIdResult.Msg)) {
+                this.txtAddress.Text = this.txtNewAddress.Text;
+            }
 
             MessageBox.Show("设置设备地址操作完成", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }

@@ -22,12 +22,12 @@ namespace UpperComputer.BLL
         private SerialPort serialPort;
 
         /// <summary>
-        /// Separate locks: SendData, ReceiveData and the send-and-receive methods each hold only
-        /// their own lock. They do not serialise against one another on the shared port.
+        /// One lock under three names: SendData, ReceiveData and the send-and-receive methods
+        /// serialise against one another on the shared port.
         /// </summary>
         private static object _sendLock = new object();
-        private static object _receiveLock = new object();
-        private static object _sendAndRecLock = new object();
+        private static object _receiveLock = _sendLock;
+        private static object _sendAndRecLock = _sendLock;
 
         #endregion 私有字段
 

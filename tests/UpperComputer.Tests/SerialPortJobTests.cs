@@ -154,6 +154,28 @@ namespace UpperComputer.Tests
             Assert.Equal(("无响应帧", "接收采集数据", channels[1].ToString()), (pushed.FrameType, pushed.State, pushed.CH1));
         }
 
+        [Fact]
+        public void SendDataWaitsUntilAnExchangeOnAnotherThreadIsOver()
+        {
+            IList<byte> unanswered = new List<byte>();
+            using ManualResetEventSlim started = new ManualResetEventSlim();
+            Thread probe = new Thread(() =>
+            {
+                started.Set();
+                unanswered = SerialPortHelper.Instance.SendAndReceiveData(this.helper.GetQueryDataSendData(2));
+            });
+            probe.Start();
+            started.Wait();
+            Thread.Sleep(40);
+
+            SerialPortHelper.Instance.SendData(this.helper.GetQueryDataSendData(this.cable.Module.Address).ToList());
+            List<byte> reply = SerialPortHelper.Instance.ReceiveData();
+            probe.Join();
+
+            Assert.Null(unanswered);
+            Assert.Null(this.helper.ParseData(reply, ModbusOperateType.QueryData).Msg);
+        }
+
         private void SetChannels(short[] channels)
         {
             for (int i = 0; i < channels.Length; i++)
