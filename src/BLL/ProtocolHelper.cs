@@ -58,7 +58,7 @@ namespace UpperComputer.BLL
             ushort frameTypeValue = 0;
             this.ParseFrameType(data, ref frameTypeValue);
 
-            if (frameTypeValue == 4)
+            if (frameTypeValue == (ushort)FrameType.HeartBeat)
             {
                 return true;
             }
@@ -137,20 +137,20 @@ namespace UpperComputer.BLL
 
             ushort commandCode = this.ParseCommandCode(dataDomain);
 
-            switch (frameType)
+            switch ((FrameType)frameType)
             {
-                case 1:
+                case FrameType.Set:
                     {
-                        switch (commandCode)
+                        switch ((CommandCode)commandCode)
                         {
-                            case 1:
+                            case CommandCode.SetID:
                                 {
                                     uint newAddress = this.ParseNewAddress(dataDomain);
                                     recData.State = string.Format("设置新地址为{0}", newAddress);
                                     break;
                                 }
 
-                            case 2:
+                            case CommandCode.SetBaudRate:
                                 {
                                     // 0xFF is not a key in either dictionary. A field that
                                     // ParseBaudRate leaves unset, because the domain is under 6
@@ -180,7 +180,7 @@ namespace UpperComputer.BLL
                                     break;
                                 }
 
-                            case 3:
+                            case CommandCode.TimeSend:
                                 {
                                     ushort timeSendValue = this.ParseTimeSend(dataDomain);
                                     if (timeSendValue == 0)
@@ -203,15 +203,15 @@ namespace UpperComputer.BLL
                         break;
                     }
 
-                case 2:
+                case FrameType.Query:
                     {
                         // The same type/command pair means the outgoing query when Sent and the
                         // device's reply carrying readings otherwise.
                         if (recData.Type == OperateType.Sent)
                         {
-                            switch (commandCode)
+                            switch ((CommandCode)commandCode)
                             {
-                                case 4:
+                                case CommandCode.CollectionData:
                                     {
                                         recData.State = "数据查询";
                                         break;
@@ -220,9 +220,9 @@ namespace UpperComputer.BLL
                         }
                         else
                         {
-                            switch (commandCode)
+                            switch ((CommandCode)commandCode)
                             {
-                                case 4:
+                                case CommandCode.CollectionData:
                                     {
                                         this.ParseCollectData(dataDomain, recData);
                                         break;
@@ -233,25 +233,25 @@ namespace UpperComputer.BLL
                         break;
                     }
 
-                case 3:
+                case FrameType.Response:
                     {
-                        switch (commandCode)
+                        switch ((CommandCode)commandCode)
                         {
-                            case 1:
+                            case CommandCode.SetID:
                                 {
                                     recData.Code = 100;
                                     recData.State = "新地址设置成功";
                                     break;
                                 }
 
-                            case 2:
+                            case CommandCode.SetBaudRate:
                                 {
                                     recData.Code = 100;
                                     recData.State = "波特率设置成功";
                                     break;
                                 }
 
-                            case 3:
+                            case CommandCode.TimeSend:
                                 {
                                     recData.Code = 100;
                                     recData.State = "定时上传开启或关闭设置成功";
@@ -262,16 +262,16 @@ namespace UpperComputer.BLL
                         break;
                     }
 
-                case 4:
+                case FrameType.HeartBeat:
                     {
                         this.ParseHeartBeat(dataDomain, recData);
                         break;
                     }
 
-                case 5:
+                case FrameType.NoResponse:
                     {
                         // 推拉帧
-                        if (recData.Type == OperateType.Receive && commandCode == 4)
+                        if (recData.Type == OperateType.Receive && commandCode == (ushort)CommandCode.CollectionData)
                         {
                             this.ParseCollectData(dataDomain, recData);
                         }
@@ -279,7 +279,7 @@ namespace UpperComputer.BLL
                         break;
                     }
 
-                case 6:
+                case FrameType.Error:
                     {
                         // 看门狗
                         break;
@@ -336,7 +336,7 @@ namespace UpperComputer.BLL
                 return;
             }
 
-            if (this.ParseCommandCode(dataDomain) == 4)
+            if (this.ParseCommandCode(dataDomain) == (ushort)CommandCode.CollectionData)
             {
                 recData.State = "接收采集数据";
             }
