@@ -100,8 +100,7 @@ namespace UpperComputer.BLL
             //功能码
             resultData.Add(0x03);
             //添加起始地址高低位
-            resultData.Add(0x00);
-            resultData.Add(0x00);
+            resultData.AddRange(QueryDataStartAddress);
             //添加查询占用的数据个数高低位
             resultData.Add(0x00);
             resultData.Add(0x01);
@@ -135,11 +134,10 @@ namespace UpperComputer.BLL
 
             try
             {
-                var crcStandart = CrcStdParams.StandartParameters[CrcAlgorithms.Crc16Modbus];
-                CRC.Crc result = new CRC.Crc(crcStandart);
+                Crc crc = new Crc(CrcStdParams.StandartParameters[CrcAlgorithms.Crc16Modbus]);
 
                 //第一次获取16位crc值
-                byte[] crcData = result.GetCrc(data.ToArray(), 0, data.Count);
+                byte[] crcData = crc.GetCrc(data.ToArray(), 0, data.Count);
                 if (crcData == null || crcData.Length < 2)
                 {
                     return resultData;
